@@ -43,6 +43,7 @@ namespace LogFromUDPtoWriteLog
             textBoxReceived.Text = string.Format("Listening on UDP port {0} {1}\r\n", UdpQsoListener.UDP_PORT, (UdpQsoListener.LOCAL_MACHINE_ONLY ? "this machine only" : "on all network interfaces"));
         }
 
+        public static Func<string, object> GetActiveObject = Marshal.GetActiveObject;
         const int MAX_CHARS_IN_LOG = 64000;
         void OnStringReceived(string s)
         {
@@ -51,7 +52,7 @@ namespace LogFromUDPtoWriteLog
             try
             {
                 result = "NG WriteLog not running";
-                var w = (IWriteL)Marshal.GetActiveObject("WriteLog.Document");
+                var w = (IWriteL)GetActiveObject("WriteLog.Document");
 
                 ISingleEntry wse = (dynamic)w.CreateEntry();
                 wse.ClearEntry();
