@@ -175,13 +175,9 @@ namespace WriteLog
                 }
                 return new ReturnMessage(ret, args, args.Length, call.LogicalCallContext, call);
             }
-            catch (TargetInvocationException x)
-            {
-                return new ReturnMessage(x.InnerException, call);
-            }
             catch (Exception x)
             {
-                return new ReturnMessage(x, call);
+                return new ReturnMessage(x is TargetInvocationException ? x.InnerException : x, call);
             }
         }
     }

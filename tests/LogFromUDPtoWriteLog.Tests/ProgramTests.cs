@@ -69,7 +69,7 @@ namespace LogFromUDPtoWriteLog.Tests
         public ProgramTests(RunningProgram program)
         {
             m_program = program;
-            MainForm.GetActiveObject = name => name == "WriteLog.Document" ? program.WriteLog.Proxy : null;
+            MainForm.GetActiveObject = name => program.WriteLog.Proxy;
         }
 
         [Fact]
