@@ -17,6 +17,7 @@ namespace LogFromUDPtoWriteLog.Tests
     {
         public MainForm Form;
         public Document WriteLog = new Document();
+        int m_port = UdpQsoListener.UDP_PORT;   // the port the program listens on
 
         public RunningProgram()
         {
@@ -43,7 +44,7 @@ namespace LogFromUDPtoWriteLog.Tests
             using (var client = new UdpClient())
             {
                 var bytes = Encoding.ASCII.GetBytes(datagram);
-                client.Send(bytes, bytes.Length, "127.0.0.1", UdpQsoListener.UDP_PORT);
+                client.Send(bytes, bytes.Length, "127.0.0.1", m_port);
             }
             string added = null;
             WaitFor(() => (added = OnUi(() => Log(Form).Text.Substring(before))).EndsWith(datagram + "\r\n"));
