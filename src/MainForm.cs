@@ -81,6 +81,7 @@ namespace LogFromUDPtoWriteLog
                         if (adifName != key)
                         {
                             CacheWriteLogFields(wse);
+                            if (!m_adifFieldNumbers.TryGetValue(key, out fldnum)) continue;
                         }
                         string val2 = values[key];
                         if (key.StartsWith("rst"))

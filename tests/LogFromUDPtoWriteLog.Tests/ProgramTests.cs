@@ -133,6 +133,23 @@ namespace LogFromUDPtoWriteLog.Tests
         }
 
         [Fact]
+        public void Qso_AfterWriteLogFieldLayoutChanges_GoesToNewField()
+        {
+            m_program.Send("<call:4>K1AA<eor>");   // the program caches WriteLog's field layout
+            var names = (string[])typeof(Entry).GetField("ADIF_NAMES", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            Array.Reverse(names);
+            try
+            {
+                Assert.StartsWith("OK", m_program.Send("<call:4>W1AW<rst_sent:3>599<eor>"));
+                Assert.Contains(" RST_RCVD= RST_SENT=599 CALL=W1AW ", m_program.WriteLog.Log.Last());
+            }
+            finally
+            {
+                Array.Reverse(names);
+            }
+        }
+
+        [Fact]
         public void RttyRoundup_QthFromSrx_FreqRxAloneGivesBoth()
         {
             Assert.StartsWith("OK", m_program.Send("<call:4>K1ZZ<srx:3>042<freq_rx:6>21.085<eor>"));
