@@ -54,7 +54,7 @@ namespace LogFromUDPtoWriteLog
                 result = "NG WriteLog not running";
                 var w = (IWriteL)GetActiveObject("WriteLog.Document");
 
-                ISingleEntry wse = (dynamic)w.CreateEntry();
+                ISingleEntry wse = (ISingleEntry)w.CreateEntry();
                 wse.ClearEntry();
                 var rstSetter = GetRstSetter((IDispatch)wse);
 
