@@ -25,8 +25,7 @@ namespace LogFromUDPtoWriteLog
         public UdpQsoListener(Control invoker)
         {
             this.invoker = invoker;
-            int port = UDP_PORT;
-            IPEndPoint groupEP = new IPEndPoint(LOCAL_MACHINE_ONLY ? IPAddress.Loopback : IPAddress.Any, port);
+            IPEndPoint groupEP = new IPEndPoint(LOCAL_MACHINE_ONLY ? IPAddress.Loopback : IPAddress.Any, UDP_PORT);
             listener.Client.Bind(groupEP);
             listener.BeginReceive(UdpReceive, null);
         }
